@@ -1,0 +1,54 @@
+using NupkgToUpm.CommonLogic.Attributes;
+using NupkgToUpm.CommonLogic.Interfaces;
+
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace NupkgToUpm.CommonLogic.DependenciesConverters
+{
+    public class NameAndVersionDependencyConverter : IDependencyConverter
+    {
+        private Dictionary<Dependency, Dependency?> Map { get; }
+
+        public NameAndVersionDependencyConverter(string mapingFileLocation)
+        {
+            Map = CreateMap(mapingFileLocation);
+        }
+
+        public Dependency Convert(Dependency dependency)
+        {
+            return Map.TryGetValue(dependency, out var dependencyResult) && dependencyResult.HasValue ? dependencyResult.Value : dependency;
+        }
+
+        public bool ShouldInclude(Dependency dependency)
+        {
+            return !Map.TryGetValue(dependency, out var dependencyResult) || dependencyResult.HasValue;
+        }
+
+        private static Dictionary<Dependency, Dependency?> CreateMap(string filename)
+        {
+            if (!File.Exists(filename))
+            {
+                return new Dictionary<Dependency, Dependency?>();
+            }
+            
+            return File.ReadAllLines(filename)
+                .Select(l => l.Split(new[] { "=", " ", "->" }, System.StringSplitOptions.RemoveEmptyEntries))
+                .ToDictionary(p => CreaateDependencyFromString(p[0]) is { } d ? d : throw new System.InvalidOperationException("Row Should contains old version"), p => CreaateDependencyFromString(p[1]));
+        }
+
+        private static Dependency? CreaateDependencyFromString(string @string)
+        {
+            @string = @string.Trim();
+            var arr = @string.Split(new[] { '@', ':' }, System.StringSplitOptions.RemoveEmptyEntries);
+            if (arr.Length != 2)
+            {
+                return null;
+            }
+
+
+            return new Dependency(arr[0].Trim().ToLower(), arr[1]);
+        }
+    }
+}

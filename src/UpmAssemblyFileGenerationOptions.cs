@@ -1,0 +1,8 @@
+/*
+ * Init-only option flags for generating assembly files, compared field by field.
+ */
+namespace NupkgToUpm.CommonLogic {
+	public record struct UpmAssemblyFileGenerationOptions {
+		public bool SeparateFrolderForTargets { get; init; }
+	}
+}
