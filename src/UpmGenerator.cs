@@ -57,9 +57,10 @@ namespace NupkgToUpm.CommonLogic
                 yield break;
             }
 
-            var options = new UpmAssemblyFileGenerationOptions();
-
-            options.SeparateFrolderForTargets = nupkgData.DllFiles.ContainsKey(TargetFramework.NetStandard21);
+            var options = new UpmAssemblyFileGenerationOptions
+            {
+                SeparateFrolderForTargets = nupkgData.DllFiles.ContainsKey(TargetFramework.NetStandard21)
+            };
 
             if (options.SeparateFrolderForTargets)
             {

@@ -1,0 +1,9 @@
+namespace NupkgToUpm.CommonLogic.Interfaces
+{
+    public interface IDependencyConverter
+    {
+        Dependency Convert(Dependency dependency);
+
+        bool ShouldInclude(Dependency dependency);
+    }
+}

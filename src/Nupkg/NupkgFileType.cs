@@ -1,0 +1,10 @@
+namespace NupkgToUpm.CommonLogic.Nupkg
+{
+    public enum NupkgFileType
+    {
+        Dll,
+        XmlDocumentation,
+        Analyzer,
+        License
+    }
+}

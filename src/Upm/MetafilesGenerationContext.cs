@@ -1,0 +1,6 @@
+using System.Collections.Immutable;
+
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record MetafilesGenerationContext(ImmutableArray<UpmFile> Files);
+}

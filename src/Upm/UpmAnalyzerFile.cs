@@ -1,0 +1,4 @@
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record UpmAnalyzerFile(string Path) : UpmFile(Path);
+}

@@ -1,0 +1,4 @@
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record UpmDefaultAsset(string Path) : UpmFile(Path);
+}

@@ -1,0 +1,4 @@
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record UpmDirectoryAsset(string Path) : UpmFile(Path);
+}

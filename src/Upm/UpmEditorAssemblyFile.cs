@@ -1,0 +1,4 @@
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record UpmEditorAssemblyFile(string Path) : UpmFile(Path);
+}

@@ -1,0 +1,4 @@
+namespace NupkgToUpm.CommonLogic.Upm
+{
+    public record UpmRuntimeAssemblyFile(TargetFramework Target, string Path) : UpmFile(Path);
+}
