@@ -56,56 +56,69 @@ namespace NupkgToUpm.CommonLogic
             
             var nupkg = ZipFile.OpenRead(nupkgPath);
             
-            if(!TryGetNuSpec(nupkg, out var nuspecFile))
+            try
             {
-                throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
-            }
-
-            var doc = new XmlDocument();
-            using (var fs = new XmlTextReader(nuspecFile.Open()){ Namespaces = false, XmlResolver = null })
-            {
-                doc.Load(fs);
-
-                var id = doc.SelectSingleNode("/package/metadata/id")?.InnerText;
-                var title = doc.SelectSingleNode("/package/metadata/title")?.InnerText;
-                var authors = doc.SelectSingleNode("/package/metadata/authors")?.InnerText;
-                var owner = doc.SelectSingleNode("/package/metadata/owner")?.InnerText;
-                var version = doc.SelectSingleNode("/package/metadata/version")?.InnerText;
-                var description = doc.SelectSingleNode("/package/metadata/description")?.InnerText;
-                var releaseNotes = doc.SelectSingleNode("/package/metadata/releaseNotes")?.InnerText;
-                var devDepText = doc.SelectSingleNode("/package/metadata/developmentDependency")?.InnerText;
-                var developmentDependency = !string.IsNullOrEmpty(devDepText) && bool.TryParse(devDepText, out var eq) && eq;
-                var tags = doc.SelectSingleNode("/package/metadata/tags")?.InnerText.Split(new []{',', ' '}, StringSplitOptions.RemoveEmptyEntries);
-
-                var dependencies = new Dictionary<TargetFramework, Dependency[]>();
-                var dependenciesNode = doc.SelectSingleNode("/package/metadata/dependencies")?.ChildNodes;
-
-                for (var i = 0; dependenciesNode != null && i < dependenciesNode.Count; i++)
+                if(!TryGetNuSpec(nupkg, out var nuspecFile))
                 {
-                    var currentNode = dependenciesNode[i];
-                    if(currentNode.Name != "group")
-                        continue;
+                    throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
+                }
 
-                    var dependenciesOfCurrentGroup = currentNode.ChildNodes;
-                    var targetFramework = TargetFrameworkHelper.Parse(currentNode.Attributes["targetFramework"].Value);
-                    if(targetFramework == TargetFramework.NotSupported)
-                        continue;
+                var doc = new XmlDocument();
+                using (var fs = new XmlTextReader(nuspecFile.Open()){ Namespaces = false, XmlResolver = null })
+                {
+                    doc.Load(fs);
 
-                    var deps = new Dependency[dependenciesOfCurrentGroup.Count];
+                    var id = doc.SelectSingleNode("/package/metadata/id")?.InnerText;
+                    var title = doc.SelectSingleNode("/package/metadata/title")?.InnerText;
+                    var authors = doc.SelectSingleNode("/package/metadata/authors")?.InnerText;
+                    var owner = doc.SelectSingleNode("/package/metadata/owner")?.InnerText;
+                    var version = doc.SelectSingleNode("/package/metadata/version")?.InnerText;
+                    var description = doc.SelectSingleNode("/package/metadata/description")?.InnerText;
+                    var releaseNotes = doc.SelectSingleNode("/package/metadata/releaseNotes")?.InnerText;
+                    var devDepText = doc.SelectSingleNode("/package/metadata/developmentDependency")?.InnerText;
+                    var developmentDependency = !string.IsNullOrEmpty(devDepText) && bool.TryParse(devDepText, out var eq) && eq;
+                    var tags = doc.SelectSingleNode("/package/metadata/tags")?.InnerText.Split(new []{',', ' '}, StringSplitOptions.RemoveEmptyEntries);
 
-                    for (var j = 0; j < dependenciesOfCurrentGroup.Count; j++)
+                    var dependencies = new Dictionary<TargetFramework, Dependency[]>();
+                    // Dependency elements listed with no group count as a group with no targetFramework.
+                    var dependenciesNode = doc.SelectSingleNode("/package/metadata/dependencies")?.SelectNodes("group|self::*[dependency]");
+
+                    for (var i = 0; dependenciesNode != null && i < dependenciesNode.Count; i++)
                     {
-                        var child = dependenciesOfCurrentGroup[j];
-                        if(child.Name != "dependency")
+                        var currentNode = dependenciesNode[i];
+                        var dependenciesOfCurrentGroup = currentNode.SelectNodes("dependency");
+                        var targetFrameworkName = currentNode.Attributes["targetFramework"]?.Value;
+                        var targetFramework = targetFrameworkName == null ? TargetFramework.NotSupported : TargetFrameworkHelper.Parse(targetFrameworkName);
+                        if(targetFramework == TargetFramework.NotSupported && targetFrameworkName != null)
                             continue;
 
-                        deps[j] = new Dependency(child.Attributes["id"].Value.ToLower(), child.Attributes["version"].Value.ToLower());
+                        var deps = new Dependency[dependenciesOfCurrentGroup.Count];
+
+                        for (var j = 0; j < dependenciesOfCurrentGroup.Count; j++)
+                        {
+                            var child = dependenciesOfCurrentGroup[j];
+                            if(child.Name != "dependency")
+                                continue;
+
+                            deps[j] = new Dependency(child.Attributes["id"].Value.ToLower(), child.Attributes["version"]?.Value.ToLower() ?? "");
+                        }
+
+                        dependencies[targetFramework] = deps;
                     }
 
-                    dependencies[targetFramework] = deps;
-                }
+                    // The group with no targetFramework serves every framework that has no group of its own.
+                    if (dependencies.Remove(TargetFramework.NotSupported, out var anyFramework))
+                        foreach (TargetFramework framework in Enum.GetValues(typeof(TargetFramework)))
+                            if (framework != TargetFramework.NotSupported)
+                                dependencies.TryAdd(framework, anyFramework);
                 
-                return new NupkgData(id, version, title, authors, owner, description, releaseNotes, developmentDependency, tags, repository: null, dependencies, nupkg);
+                    return new NupkgData(id, version, title, authors, owner, description, releaseNotes, developmentDependency, tags, repository: null, dependencies, nupkg);
+                }
+            }
+            catch
+            {
+                nupkg.Dispose();
+                throw;
             }
         }
 
@@ -120,7 +133,7 @@ namespace NupkgToUpm.CommonLogic
             var libPath = "lib/" + TargetFrameworkHelper.ToLibFolder(targetFramework);
             foreach (var rootFile in Archive.Entries)
             {
-                if(rootFile.FullName.StartsWith(libPath))
+                if(rootFile.FullName.StartsWith(libPath + "/") && rootFile.Name != "")
                     rootFile.ExtractToFile(Path.Combine(outputFolder, rootFile.Name), true);
             }
         }

@@ -62,7 +62,7 @@ namespace NupkgToUpm.CommonLogic
                 SeparateFrolderForTargets = nupkgData.DllFiles.ContainsKey(TargetFramework.NetStandard21)
             };
 
-            if (options.SeparateFrolderForTargets)
+            if (options.SeparateFrolderForTargets && targetFramework != TargetFramework.NetStandard21)
             {
                 foreach (var upmFile in ExtractAssembliesForTargetFramework(TargetFramework.NetStandard21, nupkgData,  options))
                 {
@@ -138,7 +138,7 @@ namespace NupkgToUpm.CommonLogic
             
             contentBuilder.AppendLine("{");
             contentBuilder.AppendLine("  \"name\": \"" + NupkgIdToUpmId(nugetToUpmOptions.Id ?? nupkgData.Id) + "\",");
-            contentBuilder.AppendLine("  \"displayName\": \"" + (nugetToUpmOptions.Title ?? (string.IsNullOrEmpty(nupkgData.Title) ?  nupkgData.Id : nupkgData.Title)  )  + "\",");
+            contentBuilder.AppendLine("  \"displayName\": \"" + EscapeJson(nugetToUpmOptions.Title ?? (string.IsNullOrEmpty(nupkgData.Title) ?  nupkgData.Id : nupkgData.Title)  )  + "\",");
             contentBuilder.AppendLine("  \"version\": \"" + (nugetToUpmOptions.Version ?? nupkgData.Version) + "\",");
             contentBuilder.AppendLine("  \"unity\": \"2018.1\",");
             
@@ -160,7 +160,7 @@ namespace NupkgToUpm.CommonLogic
             if (!string.IsNullOrEmpty(nupkgData.Authors))
             {
                 contentBuilder.Append("  \"author\": {\n" +
-                                     $"    \"name\": \"{nupkgData.Authors}\"\n" +
+                                     $"    \"name\": \"{EscapeJson(nupkgData.Authors)}\"\n" +
                                      "  },\n");
             }
         }
@@ -169,7 +169,7 @@ namespace NupkgToUpm.CommonLogic
         {
             if (nupkgData.Tags != null && nupkgData.Tags.Length > 0)
             {
-                contentBuilder.AppendLine($"  \"keywords\": [ {string.Join(",", nupkgData.Tags.Select(str => $"\"{str}\""))} ],");
+                contentBuilder.AppendLine($"  \"keywords\": [ {string.Join(",", nupkgData.Tags.Select(str => $"\"{EscapeJson(str)}\""))} ],");
             }
         }
 
@@ -207,5 +207,8 @@ namespace NupkgToUpm.CommonLogic
         }
 
         private static string NupkgIdToUpmId(string id) => id.ToLower();
+
+        private static string EscapeJson(string value) =>
+            value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "");
     }
 }

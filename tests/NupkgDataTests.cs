@@ -31,6 +31,20 @@ public class NupkgDataTests
         Assert.Equal(("LICENSE.txt", NupkgFileType.License), (data.LicenseFile.Path, data.LicenseFile.FileType));
     }
 
+    [Theory]
+    [InlineData("<dependency id=\"A\" version=\"1.0.0\" />", 1)]
+    [InlineData("<group><dependency id=\"A\" version=\"1.0.0\" /></group><group targetFramework=\"net461\" />", 0)]
+    public void DependenciesWithNoFrameworkServeEveryFrameworkWithoutAGroup(string dependencies, int net461Count)
+    {
+        using var dir = new TempDir();
+        var nuspec = $"<package><metadata><id>P</id><version>1.0.0</version><dependencies>{dependencies}</dependencies></metadata></package>";
+        using var data = NupkgData.FromFile(TestPackage.Write(dir, nuspec, "LICENSE.txt"));
+
+        Assert.Equal(new[] { new Dependency("a", "1.0.0") }, data.Dependencies[TargetFramework.NetStandard20]);
+        Assert.Equal(net461Count, data.Dependencies[TargetFramework.NetFramework461].Length);
+        Assert.False(data.Dependencies.ContainsKey(TargetFramework.Unknown));
+    }
+
     [Fact]
     public void FromFileRejectsANuspecWithoutId()
     {

@@ -43,13 +43,18 @@ public class ResolverTests
         using var data = NupkgData.FromFile(TestPackage.Write(dir));
         File.WriteAllLines(dir["map.txt"], new[]
         {
+            "Newtonsoft.Json@13.0.1 -> replaced@1.0.0",
+            "",
             "Newtonsoft.Json@13.0.1 -> com.unity.nuget.newtonsoft-json@3.2.1",
             "system.memory@4.5.4 -> builtin",
+            "system.valuetuple@4.5.0 ->",
         });
+        var converter = new NameAndVersionDependencyConverter(dir["map.txt"]);
         var resolver = new DependenciesNamesConvertResolver(new NetStandard2OrNetFrameworkTargetFrameworkResolver(),
-            new NameAndVersionDependencyConverter(dir["map.txt"]));
+            converter);
 
         Assert.Equal(new[] { new Dependency("com.unity.nuget.newtonsoft-json", "3.2.1") }, resolver.SelectDependencies(data));
         Assert.Equal(TargetFramework.NetStandard20, resolver.SelectTargetFramework(data.Dependencies));
+        Assert.False(converter.ShouldInclude(new Dependency("system.valuetuple", "4.5.0")));
     }
 }

@@ -33,9 +33,13 @@ namespace NupkgToUpm.CommonLogic.DependenciesConverters
                 return new Dictionary<Dependency, Dependency?>();
             }
             
+            // Blank lines are passed over, a line with no new version drops the dependency, and a
+            // later line for the same old dependency replaces an earlier one.
             return File.ReadAllLines(filename)
                 .Select(l => l.Split(new[] { "=", " ", "->" }, System.StringSplitOptions.RemoveEmptyEntries))
-                .ToDictionary(p => CreaateDependencyFromString(p[0]) is { } d ? d : throw new System.InvalidOperationException("Row Should contains old version"), p => CreaateDependencyFromString(p[1]));
+                .Where(p => p.Length > 0)
+                .GroupBy(p => CreaateDependencyFromString(p[0]) is { } d ? d : throw new System.InvalidOperationException("Row Should contains old version"))
+                .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? CreaateDependencyFromString(g.Last()[1]) : null);
         }
 
         private static Dependency? CreaateDependencyFromString(string @string)

@@ -181,50 +181,59 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         public static NupkgData FromFile(string nupkgPath)
         {
             // The archive is not wrapped in a using, because ownership passes to the returned
-            // record and its Dispose method.
+            // record and its Dispose method; only a failed read disposes it here.
             var archive = ZipFile.OpenRead(nupkgPath);
 
-            // Only the first entry whose full path ends with ".nuspec" is used, in archive order.
-            var hasNuspec = TryGetNuSpec(archive, out var nuspec);
-            if (!hasNuspec)
+            try
             {
-                throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
+                // Only the first entry whose full path ends with ".nuspec" is used, in archive order.
+                var hasNuspec = TryGetNuSpec(archive, out var nuspec);
+                if (!hasNuspec)
+                {
+                    throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
+                }
+
+                var documet = new XmlDocument();
+                // Namespaces are off so that elements under the nuspec default namespace still match
+                // plain paths such as "/package/metadata/id". A null resolver stops external resources
+                // from being fetched. The using disposes the entry stream after Load.
+                using var textReader = new XmlTextReader(nuspec!.Open()) { Namespaces = false, XmlResolver = null };
+                documet.Load(textReader);
+
+                // This call throws InvalidOperationException when the id or version element is
+                // missing, so nothing below runs for such a package.
+                GetMainPackageInfo(documet, out var idValue, out var titleValue, out var authorsValue,
+                    out var ownerValue, out var versionValue, out var descriptionValue, out var releaseNotesValue);
+
+                var developmentDependencyValue = GetDevelopmentDependency(documet);
+                var tagsValue = GetTags(documet);
+                var dependenciesValue = GetDependencies(documet);
+                var repositoryInfoValue = GetRepositoryInfo(documet);
+
+                // Get content files
+                GetDllFiles(archive, out var dllFilesValue, out var docFilesValue, out var analyzersValue);
+
+                // The result is null when no entry name matches LicenseRegex.
+                var licenseValue = GetLicenseFile(archive);
+
+                var data = new NupkgData(idValue, versionValue, titleValue, authorsValue, ownerValue, descriptionValue,
+                    releaseNotesValue, developmentDependencyValue, tagsValue, repositoryInfoValue, dependenciesValue,
+                    dllFilesValue, docFilesValue, analyzersValue, licenseValue, archive);
+
+                return data;
             }
-
-            var documet = new XmlDocument();
-            // Namespaces are off so that elements under the nuspec default namespace still match
-            // plain paths such as "/package/metadata/id". A null resolver stops external resources
-            // from being fetched. The using disposes the entry stream after Load.
-            using var textReader = new XmlTextReader(nuspec!.Open()) { Namespaces = false, XmlResolver = null };
-            documet.Load(textReader);
-
-            // This call throws InvalidOperationException when the id or version element is
-            // missing, so nothing below runs for such a package.
-            GetMainPackageInfo(documet, out var idValue, out var titleValue, out var authorsValue,
-                out var ownerValue, out var versionValue, out var descriptionValue, out var releaseNotesValue);
-
-            var developmentDependencyValue = GetDevelopmentDependency(documet);
-            var tagsValue = GetTags(documet);
-            var dependenciesValue = GetDependencies(documet);
-            var repositoryInfoValue = GetRepositoryInfo(documet);
-
-            // Get content files
-            GetDllFiles(archive, out var dllFilesValue, out var docFilesValue, out var analyzersValue);
-
-            // The result is null when no entry name matches LicenseRegex.
-            var licenseValue = GetLicenseFile(archive);
-
-            var data = new NupkgData(idValue, versionValue, titleValue, authorsValue, ownerValue, descriptionValue,
-                releaseNotesValue, developmentDependencyValue, tagsValue, repositoryInfoValue, dependenciesValue,
-                dllFilesValue, docFilesValue, analyzersValue, licenseValue, archive);
-
-            return data;
+            catch
+            {
+                // A package that can't be read leaves no archive open behind it.
+                archive.Dispose();
+                throw;
+            }
         }
 
 
         /// <summary>
         /// Builds the dependency list for each framework from the group children of the
-        /// dependencies element. A package with no dependencies element gives an empty dictionary,
+        /// dependencies element, or from the dependency children it lists directly. A package with no dependencies element gives an empty dictionary,
         /// not null.
         /// </summary>
         private static Dictionary<TargetFramework, Dependency[]> GetDependencies(XmlDocument documet)
@@ -236,27 +245,24 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                 return dependenciesValue;
             }
 
-            var dependencyGroups = dependenciesNode.ChildNodes;
+            // The group elements are read, and the dependencies element itself when it lists
+            // dependency elements directly; those count as one group with no targetFramework.
+            var dependencyGroups = dependenciesNode.SelectNodes("group|self::*[dependency]")!;
             for (var i = 0; i < dependencyGroups.Count; i++)
             {
-                // Only elements named "group" are read; any other child of dependencies is passed
-                // over.
-                if (dependencyGroups[i].Name != "group")
-                {
-                    continue;
-                }
-
-                var dependencyNodes = dependencyGroups[i]!.ChildNodes;
-                var framework = TargetFrameworkHelper.Parse(dependencyGroups[i]!.Attributes!["targetFramework"]!.Value);
+                var dependencyNodes = dependencyGroups[i]!.SelectNodes("dependency")!;
+                var targetFramework = dependencyGroups[i]!.Attributes!["targetFramework"]?.Value;
+                var framework = targetFramework == null ? TargetFramework.Unknown : TargetFrameworkHelper.Parse(targetFramework);
                 // Groups whose framework string TargetFrameworkHelper cannot map are dropped
-                // entirely, with no entry in the result.
-                if (framework == TargetFramework.Unknown)
+                // entirely, with no entry in the result. A group with no targetFramework is kept
+                // under Unknown until all groups are read.
+                if (framework == TargetFramework.Unknown && targetFramework != null)
                 {
                     continue;
                 }
 
-                // The array has one slot per child node, so it can be longer than the number of
-                // dependency elements when comments or other nodes are present.
+                // The array has one slot per dependency element; comments and other nodes are
+                // not selected.
                 var dependencies = new Dependency[dependencyNodes.Count];
                 for (var j = 0; j < dependencyNodes.Count; j++)
                 {
@@ -266,16 +272,26 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                     }
 
                     // The id and version are lower-cased, so "Newtonsoft.Json" with
-                    // "[13.0.1-Beta]" becomes "newtonsoft.json" with "[13.0.1-beta]".
+                    // "[13.0.1-Beta]" becomes "newtonsoft.json" with "[13.0.1-beta]". The version
+                    // is optional and is "" when missing.
                     dependencies[j] = new Dependency(
                         dependencyNodes[j]!.Attributes!["id"]!.Value.ToLower(),
-                        dependencyNodes[j]!.Attributes!["version"]!.Value.ToLower()
+                        dependencyNodes[j]!.Attributes!["version"]?.Value.ToLower() ?? ""
                     );
                 }
 
                 // This uses indexer assignment, so a later group that maps to the same framework
                 // replaces an earlier one.
                 dependenciesValue[framework] = dependencies;
+            }
+
+            // The group with no targetFramework serves every framework that has no group of its own.
+            if (dependenciesValue.Remove(TargetFramework.Unknown, out var anyFramework))
+            {
+                foreach (var framework in Enum.GetValues<TargetFramework>().Where(f => f != TargetFramework.Unknown))
+                {
+                    dependenciesValue.TryAdd(framework, anyFramework);
+                }
             }
 
             return dependenciesValue;
