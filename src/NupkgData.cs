@@ -97,9 +97,6 @@ namespace NupkgToUpm.CommonLogic
                         for (var j = 0; j < dependenciesOfCurrentGroup.Count; j++)
                         {
                             var child = dependenciesOfCurrentGroup[j];
-                            if(child.Name != "dependency")
-                                continue;
-
                             deps[j] = new Dependency(child.Attributes["id"].Value.ToLower(), child.Attributes["version"]?.Value.ToLower() ?? "");
                         }
 

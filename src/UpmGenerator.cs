@@ -198,10 +198,7 @@ namespace NupkgToUpm.CommonLogic
             if (description == null)
                 return;
 
-            description = description.Replace("\\", "\\\\")
-                                     .Replace("\"", "\\\"")
-                                     .Replace("\n", "\\n")
-                                     .Replace("\r", "");
+            description = EscapeJson(description);
             
             contentBuilder.AppendLine("  \"description\": \"" + description + "\",");
         }

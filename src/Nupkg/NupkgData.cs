@@ -266,11 +266,6 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                 var dependencies = new Dependency[dependencyNodes.Count];
                 for (var j = 0; j < dependencyNodes.Count; j++)
                 {
-                    if (dependencyNodes[j]!.Name != "dependency")
-                    {
-                        continue;
-                    }
-
                     // The id and version are lower-cased, so "Newtonsoft.Json" with
                     // "[13.0.1-Beta]" becomes "newtonsoft.json" with "[13.0.1-beta]". The version
                     // is optional and is "" when missing.
