@@ -3,6 +3,6 @@
  */
 namespace NupkgToUpm.CommonLogic {
 	public record struct UpmAssemblyFileGenerationOptions {
-		public bool SeparateFrolderForTargets { get; init; }
+		public bool SeparateFolderForTargets { get; init; }
 	}
 }

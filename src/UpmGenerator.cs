@@ -34,7 +34,7 @@ namespace NupkgToUpm.CommonLogic
             var files = ImmutableArray.CreateBuilder<UpmFile>();
             Directory.CreateDirectory(UpmPath);
 
-            files.Add(CreateUmpPackageJsonFromNpmData(nupkgData, nugetToUpmOptions));
+            files.Add(CreateUpmPackageJsonFromNupkgData(nupkgData, nugetToUpmOptions));
 
             if (!nugetToUpmOptions.PackageJsonOnly)
             {
@@ -59,10 +59,10 @@ namespace NupkgToUpm.CommonLogic
 
             var options = new UpmAssemblyFileGenerationOptions
             {
-                SeparateFrolderForTargets = nupkgData.DllFiles.ContainsKey(TargetFramework.NetStandard21)
+                SeparateFolderForTargets = nupkgData.DllFiles.ContainsKey(TargetFramework.NetStandard21)
             };
 
-            if (options.SeparateFrolderForTargets && targetFramework != TargetFramework.NetStandard21)
+            if (options.SeparateFolderForTargets && targetFramework != TargetFramework.NetStandard21)
             {
                 foreach (var upmFile in ExtractAssembliesForTargetFramework(TargetFramework.NetStandard21, nupkgData,  options))
                 {
@@ -132,7 +132,7 @@ namespace NupkgToUpm.CommonLogic
 
         }
 
-        private UpmFile CreateUmpPackageJsonFromNpmData(NupkgData nupkgData, NugetToUpmOptions nugetToUpmOptions)
+        private UpmFile CreateUpmPackageJsonFromNupkgData(NupkgData nupkgData, NugetToUpmOptions nugetToUpmOptions)
         {
             var contentBuilder = new StringBuilder();
             

@@ -8,7 +8,7 @@ namespace NupkgToUpm.CommonLogic.Tests;
 
 public class AssemblyFileFactoryTests
 {
-    private static readonly UpmAssemblyFileGenerationOptions SeparateFolders = new() { SeparateFrolderForTargets = true };
+    private static readonly UpmAssemblyFileGenerationOptions SeparateFolders = new() { SeparateFolderForTargets = true };
 
     [Fact]
     public void RuntimeAndEditorFactoriesExtractIntoTheirFolders()

@@ -11,9 +11,9 @@ namespace NupkgToUpm.CommonLogic.DependenciesConverters
     {
         private Dictionary<Dependency, Dependency?> Map { get; }
 
-        public NameAndVersionDependencyConverter(string mapingFileLocation)
+        public NameAndVersionDependencyConverter(string mappingFileLocation)
         {
-            Map = CreateMap(mapingFileLocation);
+            Map = CreateMap(mappingFileLocation);
         }
 
         public Dependency Convert(Dependency dependency)
@@ -38,11 +38,11 @@ namespace NupkgToUpm.CommonLogic.DependenciesConverters
             return File.ReadAllLines(filename)
                 .Select(l => l.Split(new[] { "=", " ", "->" }, System.StringSplitOptions.RemoveEmptyEntries))
                 .Where(p => p.Length > 0)
-                .GroupBy(p => CreaateDependencyFromString(p[0]) is { } d ? d : throw new System.InvalidOperationException("Row Should contains old version"))
-                .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? CreaateDependencyFromString(g.Last()[1]) : null);
+                .GroupBy(p => CreateDependencyFromString(p[0]) is { } d ? d : throw new System.InvalidOperationException("Row Should contains old version"))
+                .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? CreateDependencyFromString(g.Last()[1]) : null);
         }
 
-        private static Dependency? CreaateDependencyFromString(string @string)
+        private static Dependency? CreateDependencyFromString(string @string)
         {
             @string = @string.Trim();
             var arr = @string.Split(new[] { '@', ':' }, System.StringSplitOptions.RemoveEmptyEntries);

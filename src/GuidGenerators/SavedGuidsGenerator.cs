@@ -9,11 +9,11 @@ namespace NupkgToUpm.CommonLogic.GuidGenerators
 {
     public class SavedGuidsGenerator : IGuidGenerator
     {
-        private class CustomEqualityComparrer<T> : IEqualityComparer<T>
+        private class CustomEqualityComparer<T> : IEqualityComparer<T>
         {
             private Func<T, T, bool> _equalityFunc;
 
-            public CustomEqualityComparrer(Func<T, T, bool> equalityFunc)
+            public CustomEqualityComparer(Func<T, T, bool> equalityFunc)
             {
                 _equalityFunc = equalityFunc;
             }
@@ -51,7 +51,7 @@ namespace NupkgToUpm.CommonLogic.GuidGenerators
                                 return (p[0].Replace('\\',Path.DirectorySeparatorChar).Replace('/',Path.DirectorySeparatorChar), isValid, guid);
                             })
                             .Where(t => t.isValid)
-                            .Distinct(new CustomEqualityComparrer<(string, bool, Guid)>((x,y) => x.Item1 == y.Item1))
+                            .Distinct(new CustomEqualityComparer<(string, bool, Guid)>((x,y) => x.Item1 == y.Item1))
                             .ToDictionary(t => Path.Combine(BasePath, t.Item1), t => t.Item3);
         }
 

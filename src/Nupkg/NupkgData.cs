@@ -193,22 +193,22 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                     throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
                 }
 
-                var documet = new XmlDocument();
+                var document = new XmlDocument();
                 // Namespaces are off so that elements under the nuspec default namespace still match
                 // plain paths such as "/package/metadata/id". A null resolver stops external resources
                 // from being fetched. The using disposes the entry stream after Load.
                 using var textReader = new XmlTextReader(nuspec!.Open()) { Namespaces = false, XmlResolver = null };
-                documet.Load(textReader);
+                document.Load(textReader);
 
                 // This call throws InvalidOperationException when the id or version element is
                 // missing, so nothing below runs for such a package.
-                GetMainPackageInfo(documet, out var idValue, out var titleValue, out var authorsValue,
+                GetMainPackageInfo(document, out var idValue, out var titleValue, out var authorsValue,
                     out var ownerValue, out var versionValue, out var descriptionValue, out var releaseNotesValue);
 
-                var developmentDependencyValue = GetDevelopmentDependency(documet);
-                var tagsValue = GetTags(documet);
-                var dependenciesValue = GetDependencies(documet);
-                var repositoryInfoValue = GetRepositoryInfo(documet);
+                var developmentDependencyValue = GetDevelopmentDependency(document);
+                var tagsValue = GetTags(document);
+                var dependenciesValue = GetDependencies(document);
+                var repositoryInfoValue = GetRepositoryInfo(document);
 
                 // Get content files
                 GetDllFiles(archive, out var dllFilesValue, out var docFilesValue, out var analyzersValue);
@@ -236,10 +236,10 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         /// dependencies element, or from the dependency children it lists directly. A package with no dependencies element gives an empty dictionary,
         /// not null.
         /// </summary>
-        private static Dictionary<TargetFramework, Dependency[]> GetDependencies(XmlDocument documet)
+        private static Dictionary<TargetFramework, Dependency[]> GetDependencies(XmlDocument document)
         {
             var dependenciesValue = new Dictionary<TargetFramework, Dependency[]>();
-            var dependenciesNode = documet.SelectSingleNode("/package/metadata/dependencies");
+            var dependenciesNode = document.SelectSingleNode("/package/metadata/dependencies");
             if (dependenciesNode == null)
             {
                 return dependenciesValue;
@@ -297,7 +297,7 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         /// DLLs and docs in mutable per-framework builders until the end.
         /// </summary>
         private static void GetDllFiles(
-            ZipArchive zipArchieve, out
+            ZipArchive zipArchive, out
             ImmutableDictionary<TargetFramework, ImmutableArray<NupkgFile>> dllFiles,
             out ImmutableDictionary<TargetFramework, ImmutableArray<NupkgFile>> docFiles,
             out ImmutableArray<NupkgFile> analyzers
@@ -307,7 +307,7 @@ namespace NupkgToUpm.CommonLogic.Nupkg
             var docFilesBuilder = new Dictionary<TargetFramework, ImmutableArray<NupkgFile>.Builder>();
             var analyzersBuilder = ImmutableArray.CreateBuilder<NupkgFile>();
 
-            foreach (var entry in zipArchieve.Entries)
+            foreach (var entry in zipArchive.Entries)
             {
                 // No continue follows, because analyzer paths start with "analyzers/" and can
                 // never match the "lib/" patterns below.
@@ -329,11 +329,11 @@ namespace NupkgToUpm.CommonLogic.Nupkg
             analyzers = analyzersBuilder.ToImmutable();
         }
 
-        private static NupkgFile GetLicenseFile(ZipArchive zipArchieve)
+        private static NupkgFile GetLicenseFile(ZipArchive zipArchive)
         {
             // Matching is done on Name, not FullName, and FirstOrDefault keeps only the earliest
             // match in archive order.
-            var licenseFileEntry = zipArchieve.Entries.FirstOrDefault(e => LicenseRegex.IsMatch(e.Name));
+            var licenseFileEntry = zipArchive.Entries.FirstOrDefault(e => LicenseRegex.IsMatch(e.Name));
             return licenseFileEntry == null ? null : new NupkgFile(NupkgFileType.License, licenseFileEntry);
         }
 
@@ -341,13 +341,13 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         /// Returns null when the tags element is absent, and an empty array when it holds only
         /// separators.
         /// </summary>
-        private static string[] GetTags(XmlDocument documet)
+        private static string[] GetTags(XmlDocument document)
         {
             // Tag definition could use both comma separated and space separated values.
             const char separator1 = ',';
             const char separator2 = ' ';
 
-            var tagsString = documet.SelectSingleNode("/package/metadata/tags")?.InnerText;
+            var tagsString = document.SelectSingleNode("/package/metadata/tags")?.InnerText;
 
             // RemoveEmptyEntries drops the empty pieces that appear between adjacent separators:
             // "json, parser  fast" gives ["json", "parser", "fast"]. Tabs and newlines are not
@@ -358,10 +358,10 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         /// <summary>
         /// Returns true only when the element exists, is non-empty, and parses as the boolean true.
         /// </summary>
-        private static bool GetDevelopmentDependency(XmlDocument documet)
+        private static bool GetDevelopmentDependency(XmlDocument document)
         {
             var developmentDependencyString =
-                documet.SelectSingleNode("/package/metadata/developmentDependency")?.InnerText;
+                document.SelectSingleNode("/package/metadata/developmentDependency")?.InnerText;
             // bool.TryParse ignores case and surrounding whitespace, so " True " gives true. "1",
             // "yes" and a missing element all give false.
             return !(string.IsNullOrEmpty(developmentDependencyString) ||
@@ -374,10 +374,10 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         /// authors, owner, description and release notes come back null when missing. An empty
         /// element such as an empty id yields "" and passes the check.
         /// </summary>
-        private static void GetMainPackageInfo(XmlDocument documet, out string id, out string title,
+        private static void GetMainPackageInfo(XmlDocument document, out string id, out string title,
             out string authors, out string owner, out string version, out string description, out string releaseNotes)
         {
-            var selectSingleNode = documet.SelectSingleNode("/package/metadata/id")?.InnerText;
+            var selectSingleNode = document.SelectSingleNode("/package/metadata/id")?.InnerText;
             if (selectSingleNode == null)
             {
                 throw new InvalidOperationException("Can't get package id!");
@@ -385,11 +385,11 @@ namespace NupkgToUpm.CommonLogic.Nupkg
 
             id = selectSingleNode;
 
-            title = documet.SelectSingleNode("/package/metadata/title")?.InnerText;
-            authors = documet.SelectSingleNode("/package/metadata/authors")?.InnerText;
-            owner = documet.SelectSingleNode("/package/metadata/owner")?.InnerText;
+            title = document.SelectSingleNode("/package/metadata/title")?.InnerText;
+            authors = document.SelectSingleNode("/package/metadata/authors")?.InnerText;
+            owner = document.SelectSingleNode("/package/metadata/owner")?.InnerText;
 
-            var singleNode = documet.SelectSingleNode("/package/metadata/version")?.InnerText;
+            var singleNode = document.SelectSingleNode("/package/metadata/version")?.InnerText;
             if (singleNode == null)
             {
                 throw new InvalidOperationException("Can't get package version!");
@@ -397,19 +397,19 @@ namespace NupkgToUpm.CommonLogic.Nupkg
 
             version = singleNode;
 
-            description = documet.SelectSingleNode("/package/metadata/description")?.InnerText;
-            releaseNotes = documet.SelectSingleNode("/package/metadata/releaseNotes")?.InnerText;
+            description = document.SelectSingleNode("/package/metadata/description")?.InnerText;
+            releaseNotes = document.SelectSingleNode("/package/metadata/releaseNotes")?.InnerText;
         }
 
         /// <summary>
         /// Returns null when the repository element is missing, or when it lacks a type or url
         /// attribute. The commit attribute is optional and may be null.
         /// </summary>
-        private static RepositoryInfo GetRepositoryInfo(XmlDocument documet)
+        private static RepositoryInfo GetRepositoryInfo(XmlDocument document)
         {
             // Without a leading slash the path is evaluated from the document node, so it reaches
             // the same root package element as the absolute paths above.
-            var repositoryDefinition = documet.SelectSingleNode("package/metadata/repository");
+            var repositoryDefinition = document.SelectSingleNode("package/metadata/repository");
             if (repositoryDefinition == null)
             {
                 return null;

@@ -32,7 +32,7 @@ public abstract class UpmAssemblyAndDocFileFactoryBase : IUpmAssemblyAndDocFileF
         foreach (var folder in baseDirectories)
         {
             baseFolder = folder;
-            if (CreaateDirIfNeed(folder, out var newDir))
+            if (CreateDirIfNeed(folder, out var newDir))
             {
                 yield return newDir;
             }
@@ -51,7 +51,7 @@ public abstract class UpmAssemblyAndDocFileFactoryBase : IUpmAssemblyAndDocFileF
         return ExtractFile(
             targetFramework,
             nupkgFile,
-            options.SeparateFrolderForTargets
+            options.SeparateFolderForTargets
         );
     }
 
@@ -73,7 +73,7 @@ public abstract class UpmAssemblyAndDocFileFactoryBase : IUpmAssemblyAndDocFileF
         }
     }
 
-    private static bool CreaateDirIfNeed(
+    private static bool CreateDirIfNeed(
         string path,
         [NotNullWhen(true)] out UpmDirectoryAsset? upmDirectory
     )
