@@ -9,14 +9,14 @@ namespace NupkgToUpm.CommonLogic.Nupkg;
 
 public record NupkgFile(
     NupkgFileType FileType,
-    ZipArchiveEntry DllZipArchiveEntry
+    ZipArchiveEntry ArchiveEntry
 )
 {
-    private ZipArchiveEntry DllZipArchiveEntry { get; } = DllZipArchiveEntry;
+    private ZipArchiveEntry ArchiveEntry { get; } = ArchiveEntry;
 
     public string Path
     {
-        get => DllZipArchiveEntry.FullName;
+        get => ArchiveEntry.FullName;
     }
 
 
@@ -27,8 +27,8 @@ public record NupkgFile(
 
         // Only the entry's file name is kept, so archive subfolders are dropped, and an existing
         // file is overwritten.
-        var result = System.IO.Path.Combine(path, DllZipArchiveEntry.Name);
-        DllZipArchiveEntry.ExtractToFile(result, true);
+        var result = System.IO.Path.Combine(path, ArchiveEntry.Name);
+        ArchiveEntry.ExtractToFile(result, true);
        
         return result;
     }
