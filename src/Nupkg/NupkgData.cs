@@ -187,8 +187,7 @@ namespace NupkgToUpm.CommonLogic.Nupkg
             try
             {
                 // Only the first entry whose full path ends with ".nuspec" is used, in archive order.
-                var hasNuspec = TryGetNuSpec(archive, out var nuspec);
-                if (!hasNuspec)
+                if (!TryGetNuSpec(archive, out var nuspec))
                 {
                     throw new InvalidOperationException("Can't find nuspec file in " + nupkgPath);
                 }
@@ -216,11 +215,9 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                 // The result is null when no entry name matches LicenseRegex.
                 var licenseValue = GetLicenseFile(archive);
 
-                var data = new NupkgData(idValue, versionValue, titleValue, authorsValue, ownerValue, descriptionValue,
+                return new NupkgData(idValue, versionValue, titleValue, authorsValue, ownerValue, descriptionValue,
                     releaseNotesValue, developmentDependencyValue, tagsValue, repositoryInfoValue, dependenciesValue,
                     dllFilesValue, docFilesValue, analyzersValue, licenseValue, archive);
-
-                return data;
             }
             catch
             {
@@ -364,8 +361,8 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                 document.SelectSingleNode("/package/metadata/developmentDependency")?.InnerText;
             // bool.TryParse ignores case and surrounding whitespace, so " True " gives true. "1",
             // "yes" and a missing element all give false.
-            return !(string.IsNullOrEmpty(developmentDependencyString) ||
-                     !bool.TryParse(developmentDependencyString, out var developmentDependencyValue)) &&
+            return !string.IsNullOrEmpty(developmentDependencyString) &&
+                   bool.TryParse(developmentDependencyString, out var developmentDependencyValue) &&
                    developmentDependencyValue;
         }
 
@@ -377,25 +374,15 @@ namespace NupkgToUpm.CommonLogic.Nupkg
         private static void GetMainPackageInfo(XmlDocument document, out string id, out string title,
             out string authors, out string owner, out string version, out string description, out string releaseNotes)
         {
-            var selectSingleNode = document.SelectSingleNode("/package/metadata/id")?.InnerText;
-            if (selectSingleNode == null)
-            {
-                throw new InvalidOperationException("Can't get package id!");
-            }
-
-            id = selectSingleNode;
+            id = document.SelectSingleNode("/package/metadata/id")?.InnerText
+                 ?? throw new InvalidOperationException("Can't get package id!");
 
             title = document.SelectSingleNode("/package/metadata/title")?.InnerText;
             authors = document.SelectSingleNode("/package/metadata/authors")?.InnerText;
             owner = document.SelectSingleNode("/package/metadata/owner")?.InnerText;
 
-            var singleNode = document.SelectSingleNode("/package/metadata/version")?.InnerText;
-            if (singleNode == null)
-            {
-                throw new InvalidOperationException("Can't get package version!");
-            }
-
-            version = singleNode;
+            version = document.SelectSingleNode("/package/metadata/version")?.InnerText
+                      ?? throw new InvalidOperationException("Can't get package version!");
 
             description = document.SelectSingleNode("/package/metadata/description")?.InnerText;
             releaseNotes = document.SelectSingleNode("/package/metadata/releaseNotes")?.InnerText;
@@ -424,8 +411,7 @@ namespace NupkgToUpm.CommonLogic.Nupkg
                 return null;
             }
 
-            var repositoryInfoValue = new RepositoryInfo(repositoryType, repositoryUrl, repositoryCommit);
-            return repositoryInfoValue;
+            return new RepositoryInfo(repositoryType, repositoryUrl, repositoryCommit);
         }
 
         /// <summary>
