@@ -16,8 +16,8 @@ namespace NupkgToUpm.CommonLogic {
 		}
 
 		public override bool Equals(object obj) {
-			if(obj is Dependency) {
-				return Equals((Dependency) obj);
+			if(obj is Dependency other) {
+				return Equals(other);
 			}
 
 			return false;

@@ -42,17 +42,17 @@ namespace NupkgToUpm.CommonLogic.DependenciesConverters
                 .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? CreateDependencyFromString(g.Last()[1]) : null);
         }
 
-        private static Dependency? CreateDependencyFromString(string @string)
+        private static Dependency? CreateDependencyFromString(string nameAndVersion)
         {
-            @string = @string.Trim();
-            var arr = @string.Split(new[] { '@', ':' }, System.StringSplitOptions.RemoveEmptyEntries);
-            if (arr.Length != 2)
+            nameAndVersion = nameAndVersion.Trim();
+            var parts = nameAndVersion.Split(new[] { '@', ':' }, System.StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2)
             {
                 return null;
             }
 
 
-            return new Dependency(arr[0].Trim().ToLower(), arr[1]);
+            return new Dependency(parts[0].Trim().ToLower(), parts[1]);
         }
     }
 }

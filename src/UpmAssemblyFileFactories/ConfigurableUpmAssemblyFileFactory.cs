@@ -33,7 +33,7 @@ namespace NupkgToUpm.CommonLogic.UpmAssemblyFileFactories
         {
             return _isEditorAssembly(nupkgFile.Path) ? 
                 new UpmEditorAssemblyFile(finalPath) : 
-                (UpmFile) new UpmRuntimeAssemblyFile(targetFramework, finalPath);
+                new UpmRuntimeAssemblyFile(targetFramework, finalPath);
         }
     }
 }
